@@ -17,7 +17,9 @@ public class ChatGUI : MonoBehaviour {
 	private Vector2 lobbyChatWindowLoc;
 	// Use this for initialization
 	void Start () {
-	
+		ChatBuffer = new ChatMessage[0];
+		newChat = "";
+		inLobby = true;
 	}
 	
 	// Update is called once per frame
@@ -59,6 +61,16 @@ public class ChatGUI : MonoBehaviour {
 			networkView.RPC("SendChat", RPCMode.All, PlayerName + ": " + newChat, chatColour.r, chatColour.g, chatColour.b);
 			newChat = "";
 		}
+	}
+	
+	[RPC]
+	private void SendChat(string message, float r, float g, float b) {
+		ChatMessage newMessage = new ChatMessage();
+		newMessage.message = message;
+		newMessage.colour = new Color(r, g, b);
+		// Shown fully for 10 seconds, then fading out over the last 10.
+		newMessage.time = 20.0f;
+		AddElements(newMessage);
 	}
 	
 	private void AddElements(ChatMessage newMessage) {

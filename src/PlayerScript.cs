@@ -5,9 +5,9 @@ using HelperClasses;
 public partial class PlayerScript : MonoBehaviour
 {
 	int[] knownStars;
-	int[] myStars;
-    Fleet[] myFleets;
-    Notification[] notes;
+	int[] myStars = new int[0];
+    Fleet[] myFleets = new Fleet[0];
+    Notification[] notes = new Notification[0];
 
     [System.Serializable]
     public class SoundClass
@@ -1025,5 +1025,5 @@ public partial class PlayerScript : MonoBehaviour
     /// <summary>
     /// Holds one value per faction, indexed by the mapping above.
     /// </summary>
-    float[] reputations;
+    float[] reputations = new float[3];
 }

@@ -347,6 +347,7 @@ public partial class StarScript : MonoBehaviour {
 	
 	// cycle the star through one turn
 	public void StarUpdate () {
+		UpdateDerivedValues();
 		if (owned) {
 			// Net income is negated because ConsumeBiomass subtracts its argument. A negative net
 			// may sell buildings to cover the shortfall.
@@ -871,7 +872,10 @@ public partial class StarScript : MonoBehaviour {
 	public void ForceHomeworld () {
 		maxRating = 300f;
 		classification = HelperClasses.PlanetClass.JUNGLE;
-		owner.ForceSelectStar(index);
+		// Only the homeworld's own player moves the camera to it.
+		if (owner.networkView.isMine) {
+			owner.ForceSelectStar(index);
+		}
 	}
 
 	public void Abandon () {

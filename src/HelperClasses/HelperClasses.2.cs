@@ -412,6 +412,17 @@ namespace HelperClasses
         public int selectedInGrid;
         public string lastTooltip; //This is here because it needs to be able to quickly check what the tooltip is, and the GUI skin does not provide access to the text in the current tooltip.
 
+        public InfoBox(Transform newLocation, StarInfo newInfo, Color newLineColour, InfoType newType)
+        {
+            enabled = true;
+            location = newLocation;
+            info = newInfo;
+            lineColour = newLineColour;
+            type = newType;
+            lines = new GameObject[2];
+            existTime = 0.0f;
+        }
+
         public void RotUp() //Roatate the info box until it is flat.
         {
             // Exact float match: only a rotation of exactly 60 counts as already open, and then no

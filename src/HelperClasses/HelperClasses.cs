@@ -21,6 +21,12 @@ namespace HelperClasses {
 			existTime = 0.0f;
 		}
 		
+		public Line(Transform newStart, Transform newEnd, Color newStartColour, Color newEndColour, float newEndMargin) : this(true, newStart, newEnd, newStartColour, newEndColour, newEndMargin) {
+		}
+		
+		public Line(Transform newStart, Transform newEnd, Color newStartColour, Color newEndColour) : this(true, newStart, newEnd, newStartColour, newEndColour, 0.4f) {
+		}
+		
 		public Line(Line copy) {
 			enabled = copy.enabled;
 			start = copy.start;
@@ -49,6 +55,13 @@ namespace HelperClasses {
 		public Color colour; //Colour of the circle
 		public float existTime; //Existing time
 		
+		public Circle(Transform newLocation, Color newColour) {
+			enabled = true;
+			location = newLocation;
+			colour = newColour;
+			existTime = 0.0f;
+		}
+		
 		public bool isEqual(Circle other) {
 			if(other.location == location) {
 				return true;
@@ -64,11 +77,39 @@ namespace HelperClasses {
 		public float existTime; //Existing time
 		public float rotSpeed; //Rotational Speed
 		
+		public Triangle(Transform newLocation, float newRotSpeed, Color newColour) {
+			enabled = true;
+			location = newLocation;
+			rotSpeed = newRotSpeed;
+			colour = newColour;
+			existTime = 0.0f;
+		}
+		
 		public bool isEqual(Triangle other) {
 			if(other == this) {
 				return true;
 			}
 			return false;
+		}
+	}
+	#endregion
+	
+	#region Game enums and chat settings
+	public enum PlanetClass { BARREN, DESERT, TERRESTRIAL, AQUATIC, JUNGLE }
+	
+	public enum BuildingType { BATTERY, GROWTH, HIVE, SPIRE, TERRAFORMER }
+	
+	public enum InfoType { STAR, BUILDMENU, RESMENU, MILMENU, FLEETMENU, FIGHTMENU }
+	
+	public enum Faction { VIRALI, AMARIL, KALDOR }
+	
+	public class ChatInfo { //The name and colour a player chats with
+		public string name;
+		public Color colour;
+		
+		public ChatInfo(string newName, Color newColour) {
+			name = newName;
+			colour = newColour;
 		}
 	}
 	#endregion
