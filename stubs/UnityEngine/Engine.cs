@@ -22,6 +22,21 @@ namespace UnityEngine
 		public static bool realTime = true;
 		public static int frameCount;
 
+		// Forgets the whole scene and the engine's state, so that a test can build a new one.
+		public static void Reset()
+		{
+			Network.Clear();
+			gameObjects.Clear();
+			behaviours.Clear();
+			coroutines.Clear();
+			pendingDestroy.Clear();
+			Input.buttonsDown.Clear();
+			Input.axes.Clear();
+			GUI.ClearState();
+			Time.time = 0;
+			frameCount = 0;
+		}
+
 		// Makes an object that is a prefab: it is not part of the scene until Instantiate copies it.
 		public static GameObject Prefab(string name)
 		{
@@ -64,6 +79,8 @@ namespace UnityEngine
 		public static bool Call(MonoBehaviour b, string method, object[] args)
 		{
 			MethodInfo m = FindMethod(b.GetType(), method, args.Length);
+			// As in Unity, a message's method may leave its argument out.
+			if (m == null && args.Length > 0 && (m = FindMethod(b.GetType(), method, 0)) != null) args = new object[0];
 			if (m == null) return false;
 			try
 			{
