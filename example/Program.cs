@@ -111,7 +111,7 @@ public static class Program
 		StarScript starScript = realStar.AddComponent<StarScript>();
 		starScript.planetGroup = planetGroup;
 		starScript.rotUpSound = Sound("rotUp");
-		realStar.AddComponent<SphereCollider>().radius = 1f;
+		realStar.AddComponent<SphereCollider>().radius = 2.5f;
 
 		// Scene objects with network views, in a fixed order.
 		GameObject engineObject = new GameObject("GameEngine");

@@ -29,16 +29,30 @@ public static class TestGame
 	public static void Click(float x, float y) { Engine.Click(x, y); Engine.Frame(); }
 	public static void Key(string name) { Engine.Key(name); Engine.Frame(); }
 
-	// Clicks the control whose report line starts with this text.
-	public static void ClickControl(string start)
+	// The first line of the last frame's report that starts with the first text and holds the rest.
+	public static string Find(params string[] parts)
 	{
-		string line = Engine.Screen().First(l => l.StartsWith(start));
+		return Engine.Screen().FirstOrDefault(l => l.StartsWith(parts[0]) && parts.All(p => l.Contains(p)));
+	}
+
+	public static bool Shows(params string[] parts) { return Find(parts) != null; }
+
+	// Clicks the middle of the control that Find gives.
+	public static void ClickControl(params string[] parts)
+	{
+		string line = Find(parts);
+		Assert.True(line != null, "not on screen: " + string.Join(" ", parts));
 		string[] at = line.Substring(line.IndexOf(" at ") + 4).Split(' ');
 		string[] size = at[2].Split('x');
 		Click(float.Parse(at[0]) + float.Parse(size[0]) / 2, float.Parse(at[1]) + float.Parse(size[1]) / 2);
 	}
 
-	public static bool Shows(string start) { return Engine.Screen().Any(l => l.StartsWith(start)); }
+	// Clicks star i where the main camera shows it.
+	public static void ClickStar(GameEngine engine, int i)
+	{
+		Vector3 point = Camera.main.WorldToScreenPoint(engine.stars.GetStarAtIndex(i).transform.position);
+		Click(point.x, UnityEngine.Screen.height - point.y);
+	}
 
 	// Hosts alone and begins the game: the star field is made and star 0 is this player's homeworld.
 	public static GameEngine HostAndBegin()
