@@ -854,6 +854,10 @@ public partial class StarScript : MonoBehaviour {
 			lineControl.AddInfoBox(fleetBox);
 			fightBox = new HelperClasses.InfoBox(transform, information, new Color(1f, 0f, 1f, 1f), HelperClasses.InfoType.FIGHTMENU);
 			lineControl.AddInfoBox(fightBox);
+		} else if (box != null) {
+			lineControl.RemoveInfoBox(box);
+			lineControl.RemoveInfoBox(fleetBox);
+			lineControl.RemoveInfoBox(fightBox);
 		}
 	}
 

@@ -26,6 +26,11 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			Network.Clear();
+			foreach (GameObject go in gameObjects)
+			{
+				go.destroyed = true;
+				foreach (Component c in go.components) c.destroyed = true;
+			}
 			gameObjects.Clear();
 			behaviours.Clear();
 			coroutines.Clear();

@@ -65,7 +65,7 @@ namespace UnityEngine
 	public class NetworkView : Behaviour
 	{
 		[NonSerialized] NetworkViewID id;
-		static List<NetworkView> all = new List<NetworkView>();
+		internal static List<NetworkView> all = new List<NetworkView>();
 		internal static int sceneViews;
 
 		public NetworkViewID viewID { get { return id; } set { id = value; } }
@@ -395,6 +395,7 @@ namespace UnityEngine
 			pending.Clear();
 			nextViewNumber = 1000;
 			NetworkView.sceneViews = 0;
+			NetworkView.all.Clear();
 		}
 
 		static void Handle(Event e)
