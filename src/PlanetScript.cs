@@ -254,8 +254,9 @@ public class PlanetScript : MonoBehaviour {
 
         else if(crossFading)
             {
-                TerraformStart(information.planetClass, false);
-                trailColour = LineColour(information.planetClass + 1);
+                // The star has already raised planetClass (or kept it, if the build was cancelled).
+                TerraformStart(information.planetClass - 1, false);
+                trailColour = LineColour(information.planetClass);
                 planetTrail.SetColors(new Color(trailColour.r, trailColour.g, trailColour.b, trailColour.a), new Color(trailColour.r, trailColour.g, trailColour.b, 0));
             }
         if(fadingIn)

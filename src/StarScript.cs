@@ -448,6 +448,7 @@ public partial class StarScript : MonoBehaviour {
 					// never below BARREN.
 					if (classification != HelperClasses.PlanetClass.BARREN) {
 						classification--;
+						information.textLines[1] = PlanetClassString();
 					}
 					capturingPlayer = fleetsAtStar[i].GetOwner();
 					owner.WarnPlayer(capturingPlayer.playerColour, GetIndex(), starName + " lost to " + capturingPlayer.playerName);

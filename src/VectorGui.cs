@@ -1054,8 +1054,7 @@ public class VectorGui : MonoBehaviour {
 				if(GUI.Button(cancelRect, new GUIContent(bui, "Cancel Build Order")))
 				{
 					AudioSource.PlayClipAtPoint(sounds.buttonPress, Vector3.zero);
-					// Index 1 is always passed, whichever queued item was clicked.
-					engine.CancelAtIndex(box.info.owner.GetIndex(), 1);
+					engine.CancelAtIndex(box.info.owner.GetIndex(), i);
 				}
 			}
 		}

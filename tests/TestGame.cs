@@ -26,7 +26,8 @@ public static class TestGame
 		return engine;
 	}
 
-	public static void Click(float x, float y) { Engine.Click(x, y); Engine.Frame(); }
+	// A click: the button goes down in one frame and comes up in the next.
+	public static void Click(float x, float y) { Engine.Click(x, y); Engine.Frame(); Engine.Frame(); }
 	public static void Key(string name) { Engine.Key(name); Engine.Frame(); }
 
 	// The first line of the last frame's report that starts with the first text and holds the rest.

@@ -750,7 +750,7 @@ namespace HelperClasses
             {
                 engine.lineControl.RemoveLine(projectedPathLines[i]);
             }
-            if (turnOn && !drawingProjected && pathTarget != null)
+            if (turnOn && pathTarget != null)
             {
                 // Depth 6 means the target must be at most 5 hops away; farther targets give an
                 // empty itinerary.
@@ -843,7 +843,7 @@ namespace HelperClasses
                 return;
             }
 
-            Transform[] w = { atStar, prevStar };
+            Transform[] w = { prevStar };
 
             SetOrders(new FleetItinerary(w));
         }

@@ -89,6 +89,11 @@ namespace UnityEngine
 		}
 
 		static List<Event> queue = new List<Event>();
+		// A click's MouseUp, handled in the frame after its MouseDown, as the button comes up.
+		static List<Event> nextQueue = new List<Event>();
+		// The button, toggle or grid that took the MouseDown: the script and the control's ordinal.
+		static MonoBehaviour hotScript;
+		static int hotIndex, pressableCount;
 		static List<Clip> clips = new List<Clip>();
 		static List<string> drawing, lastDrawn = new List<string>();
 		static int pass;
@@ -123,8 +128,7 @@ namespace UnityEngine
 		public static bool Button(Rect position, GUIContent content)
 		{
 			Rect abs = Abs(position);
-			bool clicked = Clicked(abs);
-			if (clicked) Event.current.Use();
+			bool clicked = Pressed(abs);
 			Draw("button", abs, content, "");
 			return clicked;
 		}
@@ -135,11 +139,10 @@ namespace UnityEngine
 		public static bool Toggle(Rect position, bool value, GUIContent content)
 		{
 			Rect abs = Abs(position);
-			if (Clicked(abs))
+			if (Pressed(abs))
 			{
 				value = !value;
 				changed = true;
-				Event.current.Use();
 			}
 			Draw("toggle", abs, content, value ? " on" : " off");
 			return value;
@@ -213,11 +216,10 @@ namespace UnityEngine
 				int row = Math.Min(rows - 1, (int)((e.mousePosition.y - abs.y) * rows / abs.height));
 				if (row * columns + col < count) under = row * columns + col;
 			}
-			if (under >= 0 && Clicked(abs))
+			if (Pressed(abs) && under >= 0)
 			{
 				if (under != selected) changed = true;
 				selected = under;
-				e.Use();
 			}
 			List<string> cells = new List<string>();
 			for (int i = 0; i < count; i++)
@@ -265,7 +267,8 @@ namespace UnityEngine
 		internal static void RunOnGUI(List<MonoBehaviour> scripts)
 		{
 			List<Event> events = new List<Event>(queue);
-			queue.Clear();
+			queue = nextQueue;
+			nextQueue = new List<Event>();
 			Event repaint = new Event();
 			repaint.type = EventType.Repaint;
 			repaint.mousePosition = MouseNow();
@@ -304,6 +307,7 @@ namespace UnityEngine
 			tooltip = "";
 			clips.Clear();
 			fieldCount = 0;
+			pressableCount = 0;
 			names.Clear();
 			nextName = null;
 		}
@@ -311,12 +315,18 @@ namespace UnityEngine
 		internal static void ClearState()
 		{
 			queue.Clear();
+			nextQueue.Clear();
+			hotScript = null;
 			lastDrawn = new List<string>();
 			focusScript = null;
 			pendingScript = null;
 		}
 
-		internal static void QueueClick() { queue.Add(new Event { type = EventType.MouseDown, mousePosition = MouseNow() }); }
+		internal static void QueueClick()
+		{
+			queue.Add(new Event { type = EventType.MouseDown, mousePosition = MouseNow() });
+			nextQueue.Add(new Event { type = EventType.MouseUp, mousePosition = MouseNow() });
+		}
 		internal static void QueueText(string text) { queue.Add(new Event { type = EventType.KeyDown, mousePosition = MouseNow(), text = text ?? "" }); }
 
 		// The controls drawn in the last Repaint pass, a line each.
@@ -369,6 +379,25 @@ namespace UnityEngine
 		{
 			Event e = Event.current;
 			return e != null && e.type == EventType.MouseDown && enabled && Under(abs, e.mousePosition);
+		}
+
+		// As in IMGUI, a button, toggle or grid takes the MouseDown on it, and acts when the MouseUp
+		// that follows comes on it too.
+		static bool Pressed(Rect abs)
+		{
+			int index = pressableCount++;
+			Event e = Event.current;
+			if (Clicked(abs))
+			{
+				hotScript = script;
+				hotIndex = index;
+				e.Use();
+				return false;
+			}
+			if (e == null || e.type != EventType.MouseUp || hotScript != script || hotIndex != index) return false;
+			hotScript = null;
+			e.Use();
+			return enabled && Under(abs, e.mousePosition);
 		}
 
 		static void Draw(string kind, Rect abs, GUIContent content, string value)
