@@ -6,7 +6,7 @@ public partial class StarScript : MonoBehaviour {
 	private VectorGui lineControl;
 	private HelperClasses.Circle selfCircle;
 	private HelperClasses.Connection[] connections = new HelperClasses.Connection[0];
-	private HelperClasses.Line[] connectLines;
+	private HelperClasses.Line[] connectLines = new HelperClasses.Line[0];
 	private HelperClasses.StarInfo information;
 	private HelperClasses.InfoBox box;
 	private HelperClasses.InfoBox fleetBox;

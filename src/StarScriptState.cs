@@ -66,10 +66,8 @@ public partial class StarScript : MonoBehaviour {
 	public Transform[] LightUp (int level, int depth, bool on, Transform[] allyNodes) {
 		if (!on) {
 			lineControl.RemoveCircle(selfCircle);
-			if (connectLines != null) {
-				for (int i = 0; i < connectLines.Length; i++) {
-					lineControl.RemoveLine(connectLines[i]);
-				}
+			for (int i = 0; i < connectLines.Length; i++) {
+				lineControl.RemoveLine(connectLines[i]);
 			}
 			connectLines = new HelperClasses.Line[0];
 			return new Transform[0];
@@ -92,22 +90,6 @@ public partial class StarScript : MonoBehaviour {
 				continue;
 			}
 
-			HelperClasses.Line newLine = new HelperClasses.Line(transform, connected[i], lightColour, lightColour);
-			lineControl.AddLine(newLine);
-
-			if (connectLines == null) {
-				connectLines = new HelperClasses.Line[0];
-			}
-			HelperClasses.Line[] newLines = new HelperClasses.Line[connectLines.Length + 1];
-			for (int k = 0; k < newLines.Length; k++) {
-				if (k == connectLines.Length) {
-					newLines[k] = newLine;
-				} else {
-					newLines[k] = connectLines[k];
-				}
-			}
-			connectLines = newLines;
-
 			Transform[] newLit = new Transform[lit.Length + 1];
 			for (int k = 0; k < newLit.Length; k++) {
 				if (k == lit.Length) {
@@ -118,6 +100,18 @@ public partial class StarScript : MonoBehaviour {
 			}
 			lit = newLit;
 		}
+
+		// A line to each lit star, kept after the ones drawn before so that turning off removes all.
+		HelperClasses.Line[] newLines = new HelperClasses.Line[connectLines.Length + lit.Length];
+		for (int i = 0; i < newLines.Length; i++) {
+			if (i < connectLines.Length) {
+				newLines[i] = connectLines[i];
+			} else {
+				newLines[i] = new HelperClasses.Line(transform, lit[i - connectLines.Length], lightColour, lightColour);
+				lineControl.AddLine(newLines[i]);
+			}
+		}
+		connectLines = newLines;
 		return lit;
 	}
 }

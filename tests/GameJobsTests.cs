@@ -75,23 +75,17 @@ public class GameJobsTests
 	static bool OnControl(Vector3 p)
 	{
 		float y = UnityEngine.Screen.height - p.y;
-		return Engine.Screen().Where(l => l.StartsWith("button") || l.StartsWith("toggle") || l.StartsWith("grid")).Select(Rect)
+		return Engine.Screen().Where(l => l.StartsWith("button") || l.StartsWith("toggle") || l.StartsWith("grid")).Select(TestGame.Bounds)
 			.Any(r => p.x >= r[0] - 1 && p.x <= r[0] + r[2] + 1 && y >= r[1] - 1 && y <= r[1] + r[3] + 1);
 	}
 	static void Turn(float seconds = 0.2f) { Engine.SetAxis("Horizontal", 1); Engine.Wait(seconds); Engine.SetAxis("Horizontal", 0); }
 	void ClickStar(int i) { Vector2 p = Over(i); TestGame.Click(p.x, p.y); }
 
-	static float[] Rect(string line)
-	{
-		string[] at = line.Substring(line.IndexOf(" at ") + 4).Split(' '), size = at[2].Split('x');
-		return new[] { float.Parse(at[0]), float.Parse(at[1]), float.Parse(size[0]), float.Parse(size[1]) };
-	}
 
 	// Opens a focused planet's panel by its icon (the one without a tooltip).
 	static void OpenPanel(string icon)
 	{
-		float[] r = Rect(Engine.Screen().First(l => l.StartsWith("button [image " + icon + "]") && !l.Contains("tooltip")));
-		TestGame.Click(r[0] + r[2] / 2, r[1] + r[3] / 2);
+		TestGame.ClickMiddle(Engine.Screen().First(l => l.StartsWith("button [image " + icon + "]") && !l.Contains("tooltip")));
 		Engine.Wait(2.5f);
 	}
 
@@ -101,7 +95,7 @@ public class GameJobsTests
 	// Sets the military panel's slider to that many dudes and launches them.
 	void Launch(float dudes)
 	{
-		float[] r = Rect(TestGame.Find("slider"));
+		float[] r = TestGame.Bounds(TestGame.Find("slider"));
 		TestGame.Click(r[0] + Math.Min(r[2] - 1, r[2] * (dudes - 1) / (Info(0).hiveDudes - 1)), r[1] + r[3] / 2);
 		TestGame.ClickControl("button [image launchIcon]");
 		Engine.Frame();
@@ -368,7 +362,7 @@ public class GameJobsTests
 		Assert.Equal(2, Info(0).hives);
 		// A star behind the toggle would take the click that turns it on as the waypoint (a fault in
 		// DrawFleetBox, see the report): the view is turned until none is.
-		float[] t = Rect(TestGame.Find("toggle [image pathfindIcon]"));
+		float[] t = TestGame.Bounds(TestGame.Find("toggle [image pathfindIcon]"));
 		for (int k = 0; k < 20 && StarAt(new Vector3(t[0] + 15, UnityEngine.Screen.height - t[1] - 15, 0)) != null; k++) Turn();
 		TestGame.ClickControl("toggle [image pathfindIcon]", "Set waypoints");
 		Assert.True(Shows("toggle [image pathfindIcon]", " on "));

@@ -43,9 +43,20 @@ public static class TestGame
 	{
 		string line = Find(parts);
 		Assert.True(line != null, "not on screen: " + string.Join(" ", parts));
-		string[] at = line.Substring(line.IndexOf(" at ") + 4).Split(' ');
-		string[] size = at[2].Split('x');
-		Click(float.Parse(at[0]) + float.Parse(size[0]) / 2, float.Parse(at[1]) + float.Parse(size[1]) / 2);
+		ClickMiddle(line);
+	}
+
+	public static void ClickMiddle(string line)
+	{
+		float[] r = Bounds(line);
+		Click(r[0] + r[2] / 2, r[1] + r[3] / 2);
+	}
+
+	// A report line's rect: x, y, width, height.
+	public static float[] Bounds(string line)
+	{
+		string[] at = line.Substring(line.IndexOf(" at ") + 4).Split(' '), size = at[2].Split('x');
+		return new[] { float.Parse(at[0]), float.Parse(at[1]), float.Parse(size[0]), float.Parse(size[1]) };
 	}
 
 	// Clicks star i where the main camera shows it.

@@ -99,11 +99,13 @@ namespace UnityEngine
 			return true;
 		}
 
-		internal static MethodInfo FindMethod(Type type, string method, int argCount)
+		// The script's method of that name and argument count, whatever its visibility; with
+		// rpcOnly, only one marked [RPC].
+		internal static MethodInfo FindMethod(Type type, string method, int argCount, bool rpcOnly = false)
 		{
 			for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (m.Name == method && m.GetParameters().Length == argCount) return m;
+					if (m.Name == method && m.GetParameters().Length == argCount && (!rpcOnly || m.GetCustomAttribute<RPC>() != null)) return m;
 			return null;
 		}
 

@@ -352,9 +352,7 @@ namespace UnityEngine
 			string key = type.AssemblyQualifiedName + "|" + name + "|" + argCount;
 			MethodInfo found;
 			if (rpcMethods.TryGetValue(key, out found)) return found;
-			for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
-				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (m.Name == name && m.GetParameters().Length == argCount && m.GetCustomAttribute<RPC>() != null) { found = m; break; }
+			found = Engine.FindMethod(type, name, argCount, true);
 			rpcMethods[key] = found;
 			return found;
 		}
