@@ -83,8 +83,8 @@ public partial class StarScript : MonoBehaviour {
 		selfCircle = new HelperClasses.Circle(transform, new Color(1f, 1f, 0f, 1f)); 
 		// Give info
 		string[] strings = {"Star Number: " + index, PlanetClassString(), null, null};
-		// The star number is baked into the text at Start. An index set afterwards is not
-		// reflected in this line.
+		// A client's FakeAddConnections and ForceHomeworld may come after Start; they rewrite
+		// these two lines.
 		information = new HelperClasses.StarInfo(strings); 
 		information.owner = this;
 		information.openSound = rotUpSound;
@@ -723,6 +723,10 @@ public partial class StarScript : MonoBehaviour {
 		} else if (newClass == 4) {
 			classification = HelperClasses.PlanetClass.JUNGLE;
 		}
+		if (information != null) {
+			information.textLines[0] = "Star Number: " + index;
+			information.textLines[1] = PlanetClassString();
+		}
 	}
 
 	public HelperClasses.ConnectionsInfo addConnections (HelperClasses.StarField stars, int maxConnections, int starIndex, float maxDist, string newName)
@@ -877,6 +881,9 @@ public partial class StarScript : MonoBehaviour {
 	public void ForceHomeworld () {
 		maxRating = 300f;
 		classification = HelperClasses.PlanetClass.JUNGLE;
+		if (information != null) {
+			information.textLines[1] = PlanetClassString();
+		}
 		// Only the homeworld's own player moves the camera to it.
 		if (owner.networkView.isMine) {
 			owner.ForceSelectStar(index);

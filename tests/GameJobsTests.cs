@@ -160,6 +160,31 @@ public class GameJobsTests
 		Assert.InRange(p.y, 410, 490);
 	}
 
+	static void Rpc(object script, string name, params object[] args)
+	{
+		script.GetType().GetMethod(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(script, args);
+	}
+
+	// On a client a star's Start may run before its data and the homeworld call arrive.
+	[Fact]
+	public void Job09_10_AClientStarShowsTheNumberAndClassThatArriveAfterItsStart()
+	{
+		engine = TestGame.Start();
+		TestGame.ClickControl("button \"Host\"");
+		Stars field = engine.starField.GetComponent<Stars>();
+		field.SetRules(engine.rules);
+		Rpc(field, "CreateNetField", "RealStars", 8);
+		Rpc(field, "CreateNetStar", NetworkViewID.unassigned, Vector3.zero, Quaternion.identity, 6);
+		Engine.Frame();
+		Rpc(field, "PrepFaking", 0);
+		Rpc(field, "FakeConnections", 6, 250f, 1, "Vega");
+		Rpc(engine, "RetrieveStars");
+		Assert.Equal(new[] { "Star Number: 6", "Desert Planet" }, Info(6).textLines.Take(2));
+		Star(6).Capture(Engine.SceneObjects().Select(o => o.GetComponent<PlayerScript>()).Single(p => p != null));
+		Star(6).ForceHomeworld();
+		Assert.Equal("Jungle Planet", Info(6).textLines[1]);
+	}
+
 	[Fact]
 	public void Job11_15_EachCycleTheHomeworldGains900BiomassUpTo3000AsItsStarPanelShows()
 	{
