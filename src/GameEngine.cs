@@ -255,7 +255,10 @@ public class GameEngine : MonoBehaviour {
 	}
 	
 	public void Capture(int index, int ownerIndex) {
-		networkView.RPC ("NetCap", RPCMode.All, index, ownerIndex);
+		// Every peer runs the combats of a cycle itself; only the host's captures are sent.
+		if(Network.isServer) {
+			networkView.RPC ("NetCap", RPCMode.All, index, ownerIndex);
+		}
 	}
 	
 	[RPC]
@@ -316,11 +319,13 @@ public class GameEngine : MonoBehaviour {
 			curCycle += Time.deltaTime;
 			if(curCycle >= (rules.cycleTime)) {
 				if(stars != null) {
+					// The others get the heartbeat first, so that the RPCs of this cycle (a
+					// capture's NetCap) reach them after they have run the same cycle.
+					networkView.RPC("HeartbeatUpdate", RPCMode.Others);
 					stars.CycleUpdate();
 					for(int i = 0; i < fleets.Length; i++) {
 						fleets[i].CycleUpdate();
 					}
-					networkView.RPC("HeartbeatUpdate", RPCMode.Others);
 				}
 				curCycle = 0;
 			}

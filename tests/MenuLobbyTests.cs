@@ -201,8 +201,9 @@ public class MenuLobbyTests : IDisposable
 	}
 
 	// Jobs 2, 3, 5, 6, 7, 8 with a second peer: join, both lobby lists, settings reaching the other
-	// peer at once, lobby chat with Send and the chat key, BEGIN only after READY, then the client
-	// leaves and the host drops its player, stars and fleets.
+	// peer at once, lobby chat with Send and the chat key, BEGIN only after READY, a capture by the
+	// client's fleet (job 20) alike on both peers, then the client leaves and the host drops its
+	// player, stars and fleets.
 	[Fact]
 	public void TwoPeerLobbySession()
 	{
@@ -260,8 +261,27 @@ public class MenuLobbyTests : IDisposable
 			Assert.Contains(child.Screen(), l => l.StartsWith("object Star"));
 			Assert.False(TestGame.Shows("button \"BEGIN\""));
 
-			// Leave: a fleet of Bob's waits at his homeworld (star 1) when his process quits.
+			// Bob's fleet takes a star of Ann's: on both peers it drops a class and the fleet lands,
+			// and Bob gets one note.
 			StarScript home = engine.stars.GetStarAtIndex(1);
+			StarScript target = Enumerable.Range(2, 28).Select(engine.stars.GetStarAtIndex).OrderByDescending(t => t.GetInfo().planetClass).First();
+			engine.rules.cycleTime = 0.25f;
+			engine.Capture(target.GetIndex(), 0);
+			engine.AddToPlanetProduction(1, BuildingType.HIVE);
+			Until(() => home.GetInfo().hiveDudes >= 10, "a hive on Bob's homeworld");
+			engine.LaunchShips(1, 10);
+			Engine.Frame();
+			home.GetInfo().GetFleets().Single().SetOrders(new FleetItinerary(new[] { target.transform }));
+			Until(() => target.GetOwner() == bob, "Bob's capture");
+			Assert.Empty(target.GetInfo().GetFleets());
+			child.Send("key right", "wait 1.5");
+			childScreen = child.Screen();
+			Assert.Contains(childScreen, l => l.StartsWith("label \"Star Number: " + target.GetIndex() + "\""));
+			Assert.Contains(childScreen, l => l.StartsWith("label \"" + target.GetInfo().textLines[1] + "\""));
+			Assert.DoesNotContain(childScreen, l => l.Contains("THIG"));
+			Assert.Single(childScreen, l => l.StartsWith("button \"Captured " + target.GetName() + "\""));
+
+			// Leave: a fleet of Bob's waits at his homeworld (star 1) when his process quits.
 			Assert.Same(bob, home.GetOwner());
 			Fleet fleet = new Fleet(bob, 5, home.transform);
 			bob.AddFleet(fleet);
