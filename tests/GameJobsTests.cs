@@ -65,12 +65,18 @@ public class GameJobsTests
 			{
 				Vector3 p = c + new Vector3(Mathf.Cos(k * 0.785f), Mathf.Sin(k * 0.785f), 0) * (k / 8 * 3);
 				if (c.z > 0 && p.x > 0 && p.x < UnityEngine.Screen.width && p.y > 0 && p.y < UnityEngine.Screen.height
-					&& StarAt(p) == Star(i).transform && !OnControl(p)) return new Vector2(p.x, UnityEngine.Screen.height - p.y);
+					&& Hits(p, Star(i).transform) && !OnControl(p)) return new Vector2(p.x, UnityEngine.Screen.height - p.y);
 			}
 		}
 		throw new Exception("star " + i + " cannot be seen");
 	}
 
+	// The star is hit at p and 4 pixels around it, so that a click still hits it when the view
+	// moves a little before the button comes up.
+	static bool Hits(Vector3 p, Transform star)
+	{
+		return new[] { Vector3.zero, new Vector3(4, 0, 0), new Vector3(-4, 0, 0), new Vector3(0, 4, 0), new Vector3(0, -4, 0) }.All(d => StarAt(p + d) == star);
+	}
 	static Transform StarAt(Vector3 screen) { RaycastHit hit; return Physics.Raycast(Camera.main.ScreenPointToRay(screen), out hit) ? hit.transform : null; }
 	static bool OnControl(Vector3 p)
 	{
