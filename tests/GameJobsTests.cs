@@ -166,11 +166,6 @@ public class GameJobsTests
 		Assert.InRange(p.y, 410, 490);
 	}
 
-	static void Rpc(object script, string name, params object[] args)
-	{
-		script.GetType().GetMethod(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(script, args);
-	}
-
 	// On a client a star's Start may run before its data and the homeworld call arrive.
 	[Fact]
 	public void Job09_10_AClientStarShowsTheNumberAndClassThatArriveAfterItsStart()
@@ -179,12 +174,12 @@ public class GameJobsTests
 		TestGame.ClickControl("button \"Host\"");
 		Stars field = engine.starField.GetComponent<Stars>();
 		field.SetRules(engine.rules);
-		Rpc(field, "CreateNetField", "RealStars", 8);
-		Rpc(field, "CreateNetStar", NetworkViewID.unassigned, Vector3.zero, Quaternion.identity, 6);
+		Engine.Call(field, "CreateNetField", new object[] { "RealStars", 8 });
+		Engine.Call(field, "CreateNetStar", new object[] { NetworkViewID.unassigned, Vector3.zero, Quaternion.identity, 6 });
 		Engine.Frame();
-		Rpc(field, "PrepFaking", 0);
-		Rpc(field, "FakeConnections", 6, 250f, 1, "Vega");
-		Rpc(engine, "RetrieveStars");
+		Engine.Call(field, "PrepFaking", new object[] { 0 });
+		Engine.Call(field, "FakeConnections", new object[] { 6, 250f, 1, "Vega" });
+		Engine.Call(engine, "RetrieveStars", new object[0]);
 		Assert.Equal(new[] { "Star Number: 6", "Desert Planet" }, Info(6).textLines.Take(2));
 		Star(6).Capture(Engine.SceneObjects().Select(o => o.GetComponent<PlayerScript>()).Single(p => p != null));
 		Star(6).ForceHomeworld();
