@@ -42,6 +42,7 @@ public class ChatGUI : MonoBehaviour {
 			ChatBuffer[i].time -= Time.deltaTime;
 			if(ChatBuffer[i].time <= 0) {
 				RemoveElements(i);
+				i--;
 			}
 		}
 	}

@@ -103,7 +103,14 @@ public class GameEngine : MonoBehaviour {
 		}
 	}
 	public void RemovePlayer(NetworkPlayer leavingPlayer) {
-		if(Network.isServer) {
+		// A peer that leaves before its player is registered has nothing to remove.
+		bool registered = false;
+		for(int i = 0; i < players.Length; i++) {
+			if(players[i].networkView.owner == leavingPlayer) {
+				registered = true;
+			}
+		}
+		if(Network.isServer && registered) {
 			PlayerScript[] tmp = new PlayerScript[players.Length - 1];
 			networkView.RPC ("SetNumPlayers", RPCMode.Others, tmp.Length);
 			
@@ -119,8 +126,8 @@ public class GameEngine : MonoBehaviour {
 					networkView.RPC ("SetPlayerAtIndex", RPCMode.Others, tmp[newIndex].networkView.viewID, newIndex);
 				}
 			}
-			networkView.RPC ("UpdateAllPlayers", RPCMode.All);
 			players = tmp;
+			networkView.RPC ("UpdateAllPlayers", RPCMode.All);
 		}
 	}
 	
@@ -145,8 +152,8 @@ public class GameEngine : MonoBehaviour {
 			networkView.RPC("SetPlayerAtIndex", RPCMode.Others, tmp[i].networkView.viewID, i);
 		}
 
-		networkView.RPC("UpdateAllPlayers", RPCMode.All);
 		players = tmp;
+		networkView.RPC("UpdateAllPlayers", RPCMode.All);
 	}
 	
 	[RPC]
@@ -387,7 +394,7 @@ public class GameEngine : MonoBehaviour {
 			for(int i = 0; i < players.Length; i++) {				
 				GUI.color = players[i].playerColour;
 				GUI.Label(new Rect(10, 10 + i * 30, Screen.width / 5 - 60, 30), players[i].playerName);
-				Color white = new Color(1, 1, 0, 1);
+				Color white = new Color(1, 1, 1, 1);
 				GUI.color = white;
 				GUI.Toggle (new Rect(Screen.width / 5 - 65, 15 + i * 30, 20, 20), players[i].GetReady(), "");
 			}

@@ -100,6 +100,11 @@ public class NetworkControl : MonoBehaviour {
 
     }
 
+    void OnDisconnectedFromServer(NetworkDisconnection info)
+    {
+        connected = false;
+    }
+
     void OnConnectedToServer()
     {
         Debug.Log("Connected to server");

@@ -132,9 +132,8 @@ public class PlanetScript : MonoBehaviour {
 
      public Texture2D SurfaceTexture(HelperClasses.PlanetClass classification)
     {
-        // Returned as-is for a class with no matching case; every listed class replaces it with
-        // its entry in classTextures.
-        Texture2D toret = new Texture2D(512,512);
+        // Every class replaces it with its entry in classTextures.
+        Texture2D toret = null;
         switch (classification)
         {
 

@@ -87,8 +87,8 @@ public partial class PlayerScript : MonoBehaviour
     }
 
     /// <summary>
-    /// 9999 is the "nothing selected" sentinel used throughout; GetNextStar also returns it when
-    /// the selected star is not one of myStars.
+    /// 9999 is the "nothing selected" sentinel used throughout; GetNextStar gives the first of
+    /// myStars when the selected star is not one of them.
     /// </summary>
     int selected = 9999;
 	int clicks;
@@ -273,7 +273,7 @@ public partial class PlayerScript : MonoBehaviour
             }
         }
 
-        return 9999;
+        return myStars[0];
     }
 
     public void AddFleet(Fleet newFleet)
@@ -633,9 +633,8 @@ public partial class PlayerScript : MonoBehaviour
             timeInOverview = 0;
             if (focussed)
             {
-                // Leaving a focussed star for overview drops the star's focus but leaves the
-                // focussed flag set.
                 engine.stars.GetStarAtIndex(selected).DeFocus();
+                focussed = false;
             }
             AudioSource.PlayClipAtPoint(sounds.overviewOn, Vector3.zero);
             engine.cam.SetDistance(engine.rules.fieldRadius * 2);

@@ -207,8 +207,7 @@ public partial class StarScript : MonoBehaviour {
 			if (numOfAccelerators != 5) {
 				return;
 			}
-			// The terraformer build time is a fixed 10 turns here.
-			buildTime = 10;
+			buildTime = terraformTime;
 			break;
 		}
 

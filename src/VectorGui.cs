@@ -388,7 +388,7 @@ public class VectorGui : MonoBehaviour {
 		}
 		else if(box.rotation  > 90 && box.rotation <= 110)
 		{
-			float alpha2 = Mathf.Lerp(0f, -1f, (box.rotation - 90)/30f) * line2MaxLength;
+			float alpha2 = Mathf.Lerp(0f, -1f, (box.rotation - 90)/20f) * line2MaxLength;
 			nextAngle = Mathf.Lerp (405, defaultAngle + 360, (box.rotation - 60)/60f);
 			correct = start + new Vector3(Mathf.Sin(nextAngle * Mathf.Deg2Rad) * line1MaxLength, Mathf.Cos(nextAngle * Mathf.Deg2Rad)*line1MaxLength, 0);
 			end = correct + new Vector3(alpha2, 0, 2);
@@ -623,7 +623,7 @@ public class VectorGui : MonoBehaviour {
 		for(int i = 0; i < trackingCircles.Length; i ++)
 		{
 			//if this locatoin exists
-			if(trackingCircles[i].isEqual(NewLoc) && !trackingCircles[i].enabled)
+			if(trackingCircles[i].isEqual(NewLoc))
 			{
 				//update it
 				trackingCircles[i] = NewLoc;
@@ -1009,7 +1009,7 @@ public class VectorGui : MonoBehaviour {
 		for(int i = 0; i < queue.Length; i ++)
 		{
 			//progressindication
-			Texture2D bui = new Texture2D(0,0);
+			Texture2D bui = null;
 			switch (queue[i].GetBuildingType())
 			{
 				

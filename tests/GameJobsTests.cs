@@ -267,6 +267,17 @@ public class GameJobsTests
 		Assert.False(Shows("label \"Star Number:"));
 		TestGame.Key("b");
 		Assert.NotEqual(BuildingType.BATTERY, Queue(0).Last());
+		// With nothing selected, the overview's arrow goes to an own star.
+		TestGame.Click(UnityEngine.Screen.width / 2 + 125, UnityEngine.Screen.height - 25);
+		Engine.Wait(1);
+		Assert.True(Label("Star Number: 0"));
+		// The overview button leaves a focused star, and space comes back from the overview.
+		Focus();
+		TestGame.ClickControl("button \"overview\"");
+		Engine.Wait(1.5f);
+		TestGame.Key("space");
+		Engine.Wait(1.5f);
+		Assert.DoesNotContain("disabled", TestGame.Find("button \"\" at " + (UnityEngine.Screen.width / 2 + 100) + " " + (UnityEngine.Screen.height - 50)));
 	}
 
 	static float Angle(Vector3 a, Vector3 b) { return (float)(Math.Acos(Math.Max(-1, Math.Min(1, Vector3.Dot(a, b)))) * 180 / Math.PI); }
@@ -406,6 +417,30 @@ public class GameJobsTests
 		Assert.True(Shows("button \"Captured " + Star(n).GetName() + "\""));
 		Assert.Equal(new[] { 1f, launched[2] }, new[] { Info(n).hives, Info(n).hiveDudes });
 		Assert.Empty(Info(0).GetFleets());
+	}
+
+	// The route left is drawn again at each star the fleet waits at, as the fleet panel asks for it.
+	[Fact]
+	public void Job19_AFleetsRouteIsDrawnAgainAtAStopOnTheWay()
+	{
+		int[] route;
+		do
+		{
+			Begin();
+			route = Enumerable.Range(1, 29).Select(i => engine.stars.TraceRoute(i, 0, 6).GetIntArray()).FirstOrDefault(r => r.Length == 2);
+		} while (route == null);
+		int m = route[0];
+		engine.Capture(m, 0);
+		Home.LandFleet(60);
+		engine.LaunchShips(0, 60);
+		Engine.Frame();
+		Fleet fleet = Info(0).GetFleets().Single();
+		fleet.SetOrders(engine.stars.TraceRoute(route.Last(), 0, 6));
+		fleet.DrawFleetPath(true, Color.red);
+		Until(() => Info(m).GetFleets().Contains(fleet), 8);
+		fleet.DrawFleetPath(true, Color.red);
+		Line[] drawn = (Line[])typeof(VectorGui).GetField("TrackingLines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(engine.GetLines());
+		Assert.Contains(drawn, l => l.enabled && l.startColour == Color.red && l.start == Star(m).transform && l.end == Star(route[1]).transform);
 	}
 
 	[Fact]

@@ -128,22 +128,47 @@ public class MenuLobbyTests : IDisposable
 		Assert.True(TestGame.Shows("toggle \"\" at 275 35", " on"));
 		Assert.True(TestGame.Shows("button \"BEGIN\""));
 		Assert.False(TestGame.Shows("button \"Host\""));
+
+		// A peer that leaves before its player is made takes nobody from the list.
+		using (new System.Net.Sockets.TcpClient("127.0.0.1", 25000)) { }
+		Until(() => Logged("Clean up after player"), "the peer to leave");
+		Engine.Frame();
+		Assert.False(Logged("Exception"));
+		Assert.True(TestGame.Shows("label \"Hal\" at 30 30"));
 	}
 
-	// Job 2: an address where nobody listens gives "Could not connect to server" and the menu again.
+	// Job 2: once the host has gone, the menu is back and Join tries again; an address where nobody
+	// listens gives "Could not connect to server" and the menu again.
 	[Fact]
 	public void JoinWhereNobodyListensLogsCouldNotConnect()
 	{
-		TestGame.Start();
-		TestGame.ClickControl("textfield", "at 750 680");
-		TypeText("127.0.0.1");
-		Assert.True(TestGame.Shows("textfield \"127.0.0.1\" at 750 680"));
-		TestGame.ClickControl("button \"Join\"");
+		string prefs = Path.Combine(Path.GetTempPath(), "game-test-host-prefs.txt");
+		Peer host = new Peer(prefs);
+		try
+		{
+			host.Send("click 800 600");
+			Until(() => host.Logged("Starting a Server"), "the other host");
+			TestGame.Start();
+			TestGame.ClickControl("textfield", "at 750 680");
+			TypeText("127.0.0.1");
+			Assert.True(TestGame.Shows("textfield \"127.0.0.1\" at 750 680"));
+			TestGame.ClickControl("button \"Join\"");
+			Until(() => Logged("Connected to server"), "the connection");
+			host.Send("quit");
+			host.WaitForExit();
+			Until(() => TestGame.Shows("button \"Join\""), "the menu again");
+			TestGame.ClickControl("button \"Join\"");
 
-		Until(() => Logged("Could not connect to server"), "the failed connection");
-		Engine.Frame();
-		Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
-		Assert.True(TestGame.Shows("button \"Join\""));
+			Until(() => Logged("Could not connect to server"), "the failed connection");
+			Engine.Frame();
+			Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
+			Assert.True(TestGame.Shows("button \"Join\""));
+		}
+		finally
+		{
+			host.Kill();
+			File.Delete(prefs);
+		}
 	}
 
 	// Job 4: name and colour set in the lobby and saved come back at the next start.

@@ -662,6 +662,7 @@ namespace HelperClasses
                 {
                     engine.lineControl.RemoveLine(currentPathLines[i]);
                 }
+                drawingCurrent = false;
             }
         }
 
