@@ -61,12 +61,12 @@ public class NetworkControl : MonoBehaviour {
         serverUp = true;
         // Network.Instantiate creates the host's own player on every peer in group 0. A client
         // does the same in OnConnectedToServer.
-        GameObject bulletController = (GameObject)Network.Instantiate(Player, Vector3.zero, Quaternion.identity, 0);
-        bulletController.GetComponent<PlayerScript>().SetEngine(engine);
-        bulletController.GetComponent<PlayerScript>().SetInfo(PlayerName, chatColour);
+        GameObject playerObject = (GameObject)Network.Instantiate(Player, Vector3.zero, Quaternion.identity, 0);
+        playerObject.GetComponent<PlayerScript>().SetEngine(engine);
+        playerObject.GetComponent<PlayerScript>().SetInfo(PlayerName, chatColour);
         //grab the number of players and send them to the gameplay stuff
         //this happens after setting the meta info of the player
-        engine.AddPlayer(bulletController);
+        engine.AddPlayer(playerObject);
     }
 
     void OnPlayerDisconnected(NetworkPlayer player)
@@ -109,10 +109,10 @@ public class NetworkControl : MonoBehaviour {
     {
         Debug.Log("Connected to server");
         connected = true;
-        GameObject bulletController = (GameObject)Network.Instantiate(Player, Vector3.zero, Quaternion.identity, 0);
-        bulletController.GetComponent<PlayerScript>().SetEngine(engine);
-        bulletController.GetComponent<PlayerScript>().SetInfo(PlayerName, chatColour);
-        engine.AddPlayer(bulletController);
+        GameObject playerObject = (GameObject)Network.Instantiate(Player, Vector3.zero, Quaternion.identity, 0);
+        playerObject.GetComponent<PlayerScript>().SetEngine(engine);
+        playerObject.GetComponent<PlayerScript>().SetInfo(PlayerName, chatColour);
+        engine.AddPlayer(playerObject);
     }
 
     void OnGUI()

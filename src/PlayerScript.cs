@@ -97,9 +97,9 @@ public partial class PlayerScript : MonoBehaviour
 
     float noteWindowTime = 0;
 
-	public void SetClickable (bool setnum)
+	public void SetClickable (bool setval)
 	{
-		StartCoroutine(WaitAndChange(setnum));
+		StartCoroutine(WaitAndChange(setval));
 	}
 
     bool canClick = false;

@@ -1009,24 +1009,24 @@ public class VectorGui : MonoBehaviour {
 		for(int i = 0; i < queue.Length; i ++)
 		{
 			//progressindication
-			Texture2D bui = null;
+			Texture2D buildingIcon = null;
 			switch (queue[i].GetBuildingType())
 			{
 				
 			case HelperClasses.BuildingType.BATTERY:
-				bui = textures.batteryTex;
+				buildingIcon = textures.batteryTex;
 				break;
 			case HelperClasses.BuildingType.GROWTH:
-				bui = textures.growthTex;
+				buildingIcon = textures.growthTex;
 				break;
 			case HelperClasses.BuildingType.HIVE:
-				bui = textures.hiveIcon;
+				buildingIcon = textures.hiveIcon;
 				break;
 			case HelperClasses.BuildingType.SPIRE:
-				bui = textures.spireIcon;
+				buildingIcon = textures.spireIcon;
 				break;
 			case HelperClasses.BuildingType.TERRAFORMER:
-				bui = textures.terraformIcon;
+				buildingIcon = textures.terraformIcon;
 				break;
 			}
 			//cancel button
@@ -1037,7 +1037,7 @@ public class VectorGui : MonoBehaviour {
 				GUI.contentColor = new Color(queue[i].GetBuildProportion(), queue[i].GetBuildProportion(), queue[i].GetBuildProportion(), currentAlpha);
 				
 				Rect button1 = new Rect(20, 20, 60, 60);
-				if(GUI.Button(button1, new GUIContent(bui, "Cancel Current Build")))
+				if(GUI.Button(button1, new GUIContent(buildingIcon, "Cancel Current Build")))
 				{
 					AudioSource.PlayClipAtPoint(sounds.buttonPress, Vector3.zero);
 					engine.CancelCurrent(box.info.owner.GetIndex());
@@ -1051,7 +1051,7 @@ public class VectorGui : MonoBehaviour {
 			else
 			{
 				Rect cancelRect = new Rect(20 + i*40, 120, 30, 30);
-				if(GUI.Button(cancelRect, new GUIContent(bui, "Cancel Build Order")))
+				if(GUI.Button(cancelRect, new GUIContent(buildingIcon, "Cancel Build Order")))
 				{
 					AudioSource.PlayClipAtPoint(sounds.buttonPress, Vector3.zero);
 					engine.CancelAtIndex(box.info.owner.GetIndex(), i);
