@@ -127,8 +127,7 @@ public class ChatGUI : MonoBehaviour {
 					GUI.color = ChatBuffer[i].colour;
 				}
 				GUI.Label(new Rect(10, (Screen.height/3) - 30 - (i * 30), (Screen.width/2)- 30, 30), ChatBuffer[i].message, ChatFont);
-				Color origCol = new Color(1, 1, 1, 1);
-				GUI.color = origCol;
+				GUI.color = Color.white;
 			}
 			GUI.EndScrollView();
 			GUI.BeginGroup(new Rect(Screen.width - 515, Screen.height/3 + 40, 500, 80));
@@ -161,8 +160,7 @@ public class ChatGUI : MonoBehaviour {
 					GUI.color = ChatBuffer[i].colour;
 				}
 				GUI.Label(new Rect(Screen.width - 1010, 160 + (i * 30), 1000, 30), ChatBuffer[i].message, ChatFont);
-				Color origCol = new Color(1, 1, 1, 1);
-				GUI.color = origCol;
+				GUI.color = Color.white;
 			}
 		}
 	}

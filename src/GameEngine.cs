@@ -394,8 +394,7 @@ public class GameEngine : MonoBehaviour {
 			for(int i = 0; i < players.Length; i++) {				
 				GUI.color = players[i].playerColour;
 				GUI.Label(new Rect(10, 10 + i * 30, Screen.width / 5 - 60, 30), players[i].playerName);
-				Color white = new Color(1, 1, 1, 1);
-				GUI.color = white;
+				GUI.color = Color.white;
 				GUI.Toggle (new Rect(Screen.width / 5 - 65, 15 + i * 30, 20, 20), players[i].GetReady(), "");
 			}
 			GUI.EndScrollView();

@@ -248,7 +248,7 @@ public class PlanetScript : MonoBehaviour {
             else
             TerraformStart(information.planetClass, true);
 
-            planetTrail.SetColors(new Color(trailColour.r, trailColour.g, trailColour.b, trailColour.a), new Color(trailColour.r, trailColour.g, trailColour.b, 0));
+            planetTrail.SetColors(trailColour, new Color(trailColour.r, trailColour.g, trailColour.b, 0));
         }
 
         else if(crossFading)
@@ -256,7 +256,7 @@ public class PlanetScript : MonoBehaviour {
                 // The star has already raised planetClass (or kept it, if the build was cancelled).
                 TerraformStart(information.planetClass - 1, false);
                 trailColour = LineColour(information.planetClass);
-                planetTrail.SetColors(new Color(trailColour.r, trailColour.g, trailColour.b, trailColour.a), new Color(trailColour.r, trailColour.g, trailColour.b, 0));
+                planetTrail.SetColors(trailColour, new Color(trailColour.r, trailColour.g, trailColour.b, 0));
             }
         if(fadingIn)
         {

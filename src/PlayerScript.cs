@@ -361,8 +361,7 @@ public partial class PlayerScript : MonoBehaviour
 				playerColour = RGBLabelSlider(rtslide,playerColour);
 				GUI.EndGroup();
 
-				Color regColour = new Color(1, 1, 1, 1);
-				GUI.color = regColour;
+				GUI.color = Color.white;
 
 
 

@@ -89,8 +89,8 @@ public partial class StarScript : MonoBehaviour {
 		information.owner = this;
 		information.openSound = rotUpSound;
 		// Make invisible infobox
-		fleetBox = new HelperClasses.InfoBox(this.transform, information, new Color(1f, 0f, 1f, 1f), HelperClasses.InfoType.FLEETMENU);
-		fightBox = new HelperClasses.InfoBox(this.transform, information, new Color(1f, 0f, 1f, 1f), HelperClasses.InfoType.FIGHTMENU);
+		fleetBox = new HelperClasses.InfoBox(this.transform, information, Color.magenta, HelperClasses.InfoType.FLEETMENU);
+		fightBox = new HelperClasses.InfoBox(this.transform, information, Color.magenta, HelperClasses.InfoType.FIGHTMENU);
 	}
 
 	public void SetRules(HelperClasses.StarRules rules){
@@ -308,13 +308,13 @@ public partial class StarScript : MonoBehaviour {
 		localPlanetScript = local.GetComponent<PlanetScript>();
 		localPlanetScript.Init(information);
 
-		buildBox = new HelperClasses.InfoBox(localPlanetScript.planet.transform, information, new Color(1f, 0f, 1f, 1f), HelperClasses.InfoType.BUILDMENU);
+		buildBox = new HelperClasses.InfoBox(localPlanetScript.planet.transform, information, Color.magenta, HelperClasses.InfoType.BUILDMENU);
 		lineControl.AddInfoBox(buildBox);
 
-		resBox = new HelperClasses.InfoBox(localPlanetScript.planet.transform, information, new Color(1f, 0f, 1f, 1f), HelperClasses.InfoType.RESMENU);
+		resBox = new HelperClasses.InfoBox(localPlanetScript.planet.transform, information, Color.magenta, HelperClasses.InfoType.RESMENU);
 		lineControl.AddInfoBox(resBox);
 
-		milBox = new HelperClasses.InfoBox(localPlanetScript.planet.transform, information, new Color(1f, 0f, 1f, 1f), HelperClasses.InfoType.MILMENU);
+		milBox = new HelperClasses.InfoBox(localPlanetScript.planet.transform, information, Color.magenta, HelperClasses.InfoType.MILMENU);
 		lineControl.AddInfoBox(milBox);
 
 		return localPlanetScript.planet.transform;
@@ -851,12 +851,12 @@ public partial class StarScript : MonoBehaviour {
 
 	public void OpenInfoBox (bool on) {
 		if (on) {
-			box = new HelperClasses.InfoBox(transform, information, new Color(1f, 0f, 1f, 1f), HelperClasses.InfoType.STAR);
+			box = new HelperClasses.InfoBox(transform, information, Color.magenta, HelperClasses.InfoType.STAR);
 			box.rotation = 60;
 			lineControl.AddInfoBox(box);
-			fleetBox = new HelperClasses.InfoBox(transform, information, new Color(1f, 0f, 1f, 1f), HelperClasses.InfoType.FLEETMENU);
+			fleetBox = new HelperClasses.InfoBox(transform, information, Color.magenta, HelperClasses.InfoType.FLEETMENU);
 			lineControl.AddInfoBox(fleetBox);
-			fightBox = new HelperClasses.InfoBox(transform, information, new Color(1f, 0f, 1f, 1f), HelperClasses.InfoType.FIGHTMENU);
+			fightBox = new HelperClasses.InfoBox(transform, information, Color.magenta, HelperClasses.InfoType.FIGHTMENU);
 			lineControl.AddInfoBox(fightBox);
 		} else if (box != null) {
 			lineControl.RemoveInfoBox(box);

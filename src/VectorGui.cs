@@ -105,7 +105,7 @@ public class VectorGui : MonoBehaviour {
 			// A world point goes to viewport coordinates on WorldCam and back to world space on
 			// this object's camera, so the line overlays the tracked object on screen.
 			Vector3 startWorld = WorldCam.WorldToViewportPoint(TrackingLines[i].start.position);
-			Vector3 startScreen = camera.ViewportToWorldPoint(new Vector3(startWorld.x, startWorld.y, startWorld.z));
+			Vector3 startScreen = camera.ViewportToWorldPoint(startWorld);
 
 			Vector3 endWorld = WorldCam.WorldToViewportPoint(TrackingLines[i].end.position);
 			// The end point reuses the start's depth so both ends lie at the same distance from
@@ -171,7 +171,7 @@ public class VectorGui : MonoBehaviour {
 			float alpha = Mathf.Lerp(0, 1, trackingCircles[i].existTime);
 
 			Vector3 world = WorldCam.WorldToViewportPoint(trackingCircles[i].location.position);
-			Vector3 position = camera.ViewportToWorldPoint(new Vector3(world.x, world.y, world.z));
+			Vector3 position = camera.ViewportToWorldPoint(world);
 			circles[i].transform.position = position;
 			circles[i].renderer.material.color = new Color(trackingCircles[i].colour.r, trackingCircles[i].colour.g, trackingCircles[i].colour.b, trackingCircles[i].colour.a * alpha);
 			if(trackingCircles[i].enabled)
@@ -239,7 +239,7 @@ public class VectorGui : MonoBehaviour {
 			}
 
 			Vector3 world = WorldCam.WorldToViewportPoint(trackingTris[i].location.position);
-			Vector3 position = camera.ViewportToWorldPoint(new Vector3(world.x, world.y, world.z));
+			Vector3 position = camera.ViewportToWorldPoint(world);
 			tris[i].transform.position = position;
 			tris[i].renderer.material.color = new Color(trackingTris[i].colour.r, trackingTris[i].colour.g, trackingTris[i].colour.b, trackingTris[i].colour.a * alpha);
 
@@ -341,7 +341,7 @@ public class VectorGui : MonoBehaviour {
 			}
 		}
 		Vector3 world = WorldCam.WorldToViewportPoint(box.location.position);
-		Vector3 start = camera.ViewportToWorldPoint(new Vector3(world.x, world.y, world.z));
+		Vector3 start = camera.ViewportToWorldPoint(world);
 		Vector3 correct = Vector3.zero;
 		Vector3 end = Vector3.zero;
 		float nextAngle = 0;
@@ -871,7 +871,7 @@ public class VectorGui : MonoBehaviour {
 			GUI.Label(growthLine, box.info.IncomeLine(), GUI.skin.customStyles[3]);
 		}
 		//closing down the box	
-		GUI.contentColor = new Color(1f, 1f, 1f, 1f);
+		GUI.contentColor = Color.white;
 		GUI.EndGroup();
 	}
 
@@ -919,13 +919,6 @@ public class VectorGui : MonoBehaviour {
 		{
 			currentWidth = maxWidth * widthAnim;
 			currentHeight = Mathf.Lerp(0, maxHeight * heightAnim, (box.rotation - 40)/10);
-		}
-		//50 60
-		if(box.rotation >= 50 && box.rotation <= 60)
-		{
-			currentWidth = maxWidth * widthAnim;
-			currentHeight = maxHeight * heightAnim;
-			currentAlpha = Mathf.Lerp(0, 1 * alphaAnim, (box.rotation - 50)/10);
 		}
 		//50 60
 		if(box.rotation >= 50 && box.rotation <= 60)
@@ -1296,12 +1289,10 @@ public class VectorGui : MonoBehaviour {
 			HelperClasses.UI.registeredRects["FleetButton"] = infoButton;
 		}
 		GUI.enabled = true;
-		Rect boxRectRect = new Rect(start.x, Screen.height-start.y, maxWidth, maxHeight + 10);
-
 		Rect boxRect = new Rect(start.x, Screen.height-start.y, maxWidth, maxHeight + 10);
 		GUI.BeginGroup(boxRect);
 
-		HelperClasses.UI.registeredRects["BoxRect"] = boxRectRect;
+		HelperClasses.UI.registeredRects["BoxRect"] = boxRect;
 		Rect star = new Rect(0, 0, maxWidth, maxHeight);
 		
 		GUI.contentColor = new Color(1f, 1f, 1f, currentAlpha);
@@ -1432,12 +1423,10 @@ public class VectorGui : MonoBehaviour {
 			HelperClasses.UI.registeredRects["FightButton"] = infoButton;
 		}
 		GUI.enabled = true;
-		Rect boxRectRect = new Rect(start.x, Screen.height-start.y, maxWidth, maxHeight + 10);
-
 		Rect boxRect = new Rect(start.x, Screen.height-start.y, maxWidth, maxHeight + 10);
 		GUI.BeginGroup(boxRect);
 
-		HelperClasses.UI.registeredRects["BoxRect"] = boxRectRect;
+		HelperClasses.UI.registeredRects["BoxRect"] = boxRect;
 		Rect star = new Rect(0, 0, maxWidth, maxHeight);
 		
 		GUI.contentColor = new Color(1f, 1f, 1f, currentAlpha);
