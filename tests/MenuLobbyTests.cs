@@ -10,7 +10,7 @@ using HelperClasses;
 using UnityEngine;
 using Xunit;
 
-// Jobs 1 to 8 (menu, network, lobby, chat), played through the GUI as the example host runs the
+// Menu, network, lobby and chat, played through the GUI as the example host runs the
 // game. A second peer is the built example in its own process, joining 127.0.0.1:25000.
 public class MenuLobbyTests : IDisposable
 {
@@ -109,7 +109,7 @@ public class MenuLobbyTests : IDisposable
 		}
 	}
 
-	// Job 1: Host starts a server on port 25000, this player is made and listed with its ready
+	// Host starts a server on port 25000, this player is made and listed with its ready
 	// mark, and the host gets BEGIN.
 	[Fact]
 	public void HostStartsServerAndListsThisPlayer()
@@ -137,7 +137,7 @@ public class MenuLobbyTests : IDisposable
 		Assert.True(TestGame.Shows("label \"Hal\" at 30 30"));
 	}
 
-	// Job 2: once the host has gone, the menu is back and Join tries again; an address where nobody
+	// Once the host has gone, the menu is back and Join tries again; an address where nobody
 	// listens gives "Could not connect to server" and the menu again.
 	[Fact]
 	public void JoinWhereNobodyListensLogsCouldNotConnect()
@@ -171,7 +171,7 @@ public class MenuLobbyTests : IDisposable
 		}
 	}
 
-	// Job 4: name and colour set in the lobby and saved come back at the next start.
+	// Name and colour set in the lobby and saved come back at the next start.
 	[Fact]
 	public void SavedNameAndColourComeBackAtNextStart()
 	{
@@ -197,7 +197,7 @@ public class MenuLobbyTests : IDisposable
 		Assert.True(TestGame.Shows("slider at 553 100", "value 1"));
 	}
 
-	// Job 8 in game: the chat key opens the entry, a second press sends; lines go after 20 s and
+	// In game, the chat key opens the entry, a second press sends; lines go after 20 s and
 	// at most 10 are kept.
 	[Fact]
 	public void InGameChatKeyOpensThenSendsAndOldLinesGo()
@@ -225,10 +225,9 @@ public class MenuLobbyTests : IDisposable
 		Assert.False(TestGame.Shows("label \": m"));
 	}
 
-	// Jobs 2, 3, 5, 6, 7, 8 with a second peer: join, both lobby lists, settings reaching the other
-	// peer at once, lobby chat with Send and the chat key, BEGIN only after READY, a capture by the
-	// client's fleet (job 20) alike on both peers, then the client leaves and the host drops its
-	// player, stars and fleets.
+	// With a second peer: join, both lobby lists, settings reaching the other peer at once, lobby
+	// chat with Send and the chat key, BEGIN only after READY, a capture by the client's fleet alike
+	// on both peers, then the client leaves and the host drops its player, stars and fleets.
 	[Fact]
 	public void TwoPeerLobbySession()
 	{

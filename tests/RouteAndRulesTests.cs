@@ -2,7 +2,7 @@ using HelperClasses;
 using UnityEngine;
 using Xunit;
 
-// Rules the jobs rest on, through the game's own classes: route tracing over a star field built the
+// Rules the game rests on, through the game's own classes: route tracing over a star field built the
 // way Stars builds it, and the faction reputation rules.
 public class RouteAndRulesTests
 {

@@ -5,9 +5,9 @@ using HelperClasses;
 using UnityEngine;
 using Xunit;
 
-// Jobs 9 to 25 of JOBS.md and the economy of StarScript, with the game hosted alone in this process
+// The game after BEGIN and the economy of StarScript, with the game hosted alone in this process
 // and driven as a player drives it: GUI clicks from the report, keys, star clicks and game cycles.
-public class GameJobsTests
+public class GameplayTests
 {
 	GameEngine engine;
 	int sync, period;
@@ -129,7 +129,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job09_StarFieldOfNamedRatedClassedStarsWithTwoWayConnections()
+	public void StarFieldOfNamedRatedClassedStarsWithTwoWayConnections()
 	{
 		Host();
 		float[] classRate = { 0.1f, 0.5f, 1, 2, 3 };
@@ -152,7 +152,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job10_StarZeroIsThePlayersJungleHomeworldAndTheCameraSelectsIt()
+	public void StarZeroIsThePlayersJungleHomeworldAndTheCameraSelectsIt()
 	{
 		Host();
 		Engine.Wait(3);
@@ -168,7 +168,7 @@ public class GameJobsTests
 
 	// On a client a star's Start may run before its data and the homeworld call arrive.
 	[Fact]
-	public void Job09_10_AClientStarShowsTheNumberAndClassThatArriveAfterItsStart()
+	public void AClientStarShowsTheNumberAndClassThatArriveAfterItsStart()
 	{
 		engine = TestGame.Start();
 		TestGame.ClickControl("button \"Host\"");
@@ -187,7 +187,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job11_15_EachCycleTheHomeworldGains900BiomassUpTo3000AsItsStarPanelShows()
+	public void EachCycleTheHomeworldGains900BiomassUpTo3000AsItsStarPanelShows()
 	{
 		Host();
 		StarInfo info = Info(0);
@@ -210,7 +210,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job12_AClickSelectsAStarLightingThreeHopsAndADoubleClickFocusesAnOwnStar()
+	public void AClickSelectsAStarLightingThreeHopsAndADoubleClickFocusesAnOwnStar()
 	{
 		Host();
 		int n = Neighbour(0);
@@ -235,7 +235,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job13_KeysQueueBuildsToggleOverviewCycleOwnStarsDeselectAndFocus()
+	public void KeysQueueBuildsToggleOverviewCycleOwnStarsDeselectAndFocus()
 	{
 		Host();
 		int n = Neighbour(0);
@@ -283,7 +283,7 @@ public class GameJobsTests
 	static float Angle(Vector3 a, Vector3 b) { return (float)(Math.Acos(Math.Max(-1, Math.Min(1, Vector3.Dot(a, b)))) * 180 / Math.PI); }
 
 	[Fact]
-	public void Job14_TheCameraOrbitsWithTheAxesSpinsWhenIdleAndFollowsAFocusedPlanet()
+	public void TheCameraOrbitsWithTheAxesSpinsWhenIdleAndFollowsAFocusedPlanet()
 	{
 		Host();
 		Transform rig = engine.cam.transform;
@@ -304,7 +304,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job16_TheBuildPanelQueuesBuildingsThatAreBuiltAfterTheirBuildTimes()
+	public void TheBuildPanelQueuesBuildingsThatAreBuiltAfterTheirBuildTimes()
 	{
 		Begin();
 		Focus();
@@ -332,7 +332,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job17_TheResourcePanelShowsCapacityStoredIncomeUpkeepAndBuildingCounts()
+	public void TheResourcePanelShowsCapacityStoredIncomeUpkeepAndBuildingCounts()
 	{
 		Begin();
 		Focus();
@@ -346,7 +346,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job18_AHiveGrows10DudesACycleTo60AndTheMilitaryPanelLaunchesThem()
+	public void AHiveGrows10DudesACycleTo60AndTheMilitaryPanelLaunchesThem()
 	{
 		Begin();
 		Focus();
@@ -370,7 +370,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job19_TheFleetPanelMergesLandsAndSendsAFleetThatTakesANeutralStar()
+	public void TheFleetPanelMergesLandsAndSendsAFleetThatTakesANeutralStar()
 	{
 		Begin();
 		int n = Neighbour(0);
@@ -421,7 +421,7 @@ public class GameJobsTests
 
 	// The route left is drawn again at each star the fleet waits at, as the fleet panel asks for it.
 	[Fact]
-	public void Job19_AFleetsRouteIsDrawnAgainAtAStopOnTheWay()
+	public void AFleetsRouteIsDrawnAgainAtAStopOnTheWay()
 	{
 		int[] route;
 		do
@@ -444,7 +444,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job20_ACombatRepelsAWeakerAttackerAndTakesAnUndefendedEnemyStarOneClassDown()
+	public void ACombatRepelsAWeakerAttackerAndTakesAnUndefendedEnemyStarOneClassDown()
 	{
 		Begin();
 		// The rival's star: the neighbour of the highest class, so that a capture can drop it.
@@ -475,7 +475,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job21_TheFightPanelShowsDefendersAndFleetsAndWithdrawsAnOwnFleet()
+	public void TheFightPanelShowsDefendersAndFleetsAndWithdrawsAnOwnFleet()
 	{
 		Begin();
 		int n = Neighbour(0);
@@ -501,7 +501,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job22_NotesSlideInAndExpireAndClickingOneSelectsItsStar()
+	public void NotesSlideInAndExpireAndClickingOneSelectsItsStar()
 	{
 		Host();
 		string note = "button \"Captured " + Home.GetName() + "\"";
@@ -518,7 +518,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job23_OverlayMarkersFollowTheirStarsAndFadeInAndOut()
+	public void OverlayMarkersFollowTheirStarsAndFadeInAndOut()
 	{
 		Host();
 		int n = Neighbour(0);
@@ -539,7 +539,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job24_ThePlanetViewShowsItsOrbitTrailClassTextureAndBuildingsFadingInAndOut()
+	public void ThePlanetViewShowsItsOrbitTrailClassTextureAndBuildingsFadingInAndOut()
 	{
 		Begin();
 		TestGame.Key("b");
@@ -568,7 +568,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job16_24_FiveAcceleratorsLetTerraformingRaiseTheClassWhileThePlanetViewBlends()
+	public void FiveAcceleratorsLetTerraformingRaiseTheClassWhileThePlanetViewBlends()
 	{
 		Begin();
 		int j = Enumerable.Range(1, 29).Where(i => Info(i).planetClass != PlanetClass.JUNGLE).OrderByDescending(i => Info(i).income).First();
@@ -591,7 +591,7 @@ public class GameJobsTests
 	}
 
 	[Fact]
-	public void Job25_TheHostedPlayerKeepsItsFactionReputation()
+	public void TheHostedPlayerKeepsItsFactionReputation()
 	{
 		Host();
 		Me.IncrementReputation(20, Faction.KALDOR);
