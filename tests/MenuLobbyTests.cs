@@ -178,6 +178,7 @@ public class MenuLobbyTests : IDisposable
 		TestGame.Start();
 		TestGame.ClickControl("button \"Host\"");
 		Engine.Frame();
+		Assert.False(Logged("Exception"));
 		TestGame.ClickControl("textfield \"\" at 330 15");
 		TypeText("Zed");
 		TestGame.Click(553 + 52, 90); // a quarter along the Red slider

@@ -299,7 +299,7 @@ namespace UnityEngine
 			return Values().TryGetValue(key, out v) ? float.Parse(v, CultureInfo.InvariantCulture) : 0f;
 		}
 
-		public static void SetString(string key, string value) { Values()[key] = value.Replace("\t", " ").Replace("\n", " "); Save(); }
+		public static void SetString(string key, string value) { Values()[key] = (value ?? "").Replace("\t", " ").Replace("\n", " "); Save(); }
 		public static void SetFloat(string key, float value) { Values()[key] = value.ToString("R", CultureInfo.InvariantCulture); Save(); }
 	}
 
